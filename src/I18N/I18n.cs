@@ -26,7 +26,7 @@ namespace I18N
 			List<string> result = new List<string>();
 			result.Add("en");
 			try {
-				StreamReader reader = new StreamReader("messages.txt");
+				StreamReader reader = new StreamReader(new FileStream("messages.txt", FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 				string[] header = reader.ReadLine().Split(SEPARATOR);
 				for (int i = 2; i < header.Length; i++) {
 					result.Add(header[i]);
@@ -66,7 +66,7 @@ namespace I18N
 			if (!File.Exists(fileName))
 				return;
 			try {
-				StreamReader reader = new StreamReader(fileName);
+				StreamReader reader = new StreamReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 				string header = reader.ReadLine();
 				string[] header_locales = header.Split(SEPARATOR);
 				int j = findLocale(header_locales, locale);
@@ -84,13 +84,10 @@ namespace I18N
 					}
 					return;
 				}
-				// Splitting into at most j+1 parts keeps any tabs beyond the wanted column inside
-				// the last part. For j=2, "a\tb\tc\td" gives "a", "b", "c\td".
-				int maxRequiredColumns = j + 1;
 				string line;
 				while ((line = reader.ReadLine()) != null) {
 					// split lines with more than one occurrence of tabs:
-					string[] columns = line.Split(SEPARATOR, maxRequiredColumns);
+					string[] columns = line.Split(SEPARATOR);
 					// Short lines that lack the locale column are skipped; an empty translation
 					// falls back to the key text.
 					if (columns.Length > j) {
@@ -149,7 +146,8 @@ namespace I18N
 			if (messages.ContainsKey(key)) return Unescape(messages[key]);
 			LogWrite(txt, comment);
 			// The "?!" prefix marks untranslated text on screen; the miss is also appended to the
-			// message file.
+			// message file, once, as it is kept in the table from now on.
+			messages[key] = "?!"+key.message;
 			return "?!"+txt;
 		}
 
@@ -164,7 +162,7 @@ namespace I18N
 			if (log == null) {
 				string fileName = "messages.txt";
 				if (!File.Exists(fileName)) {
-					log = new StreamWriter(new FileStream(fileName,FileMode.OpenOrCreate,FileAccess.Write));
+					log = new StreamWriter(new FileStream(fileName,FileMode.OpenOrCreate,FileAccess.Write,FileShare.Read));
 					// A new file gets a header naming the two leading columns and one locale
 					// column.
 					log.WriteLine("# Default Language\tCategory\tde_DE");
@@ -178,7 +176,7 @@ namespace I18N
 					 	table[line] = true;
 					}
 					reader.Close();
-					log = new StreamWriter(new FileStream(fileName,FileMode.Truncate,FileAccess.Write));
+					log = new StreamWriter(new FileStream(fileName,FileMode.Truncate,FileAccess.Write,FileShare.Read));
 					log.WriteLine(header);
 					foreach (KeyValuePair<string,bool> key in table) log.WriteLine(key.Key);
 				}
@@ -268,6 +266,12 @@ namespace I18N
 			}
 		}
 
+		public static void LocalizeCheckedListBox(CheckedListBox checkedListBox, string category) {
+			for (int i = 0; i < checkedListBox.Items.Count; i++) {
+				if (checkedListBox.Items[i] is String) checkedListBox.Items[i] = I18n.Msg(checkedListBox.Items[i] as string, category);
+			}
+		}
+
 		public static void LocalizeGroupBox(GroupBox groupBox, string category) {
 			groupBox.Text = I18n.Msg(groupBox.Text, category);
 			Localize(groupBox.Controls, category);
@@ -296,6 +300,39 @@ namespace I18N
 		}
 
 		public static void LocalizeTextBox(TextBox textBox, string category) {
+		}
+
+		public static void LocalizeToolBar(ToolBar toolBar, string category) {
+			foreach (ToolBarButton button in toolBar.Buttons) {
+				button.Text = I18n.Msg(button.Text, I18n.TOOLBAR);
+				button.ToolTipText = I18n.Msg(button.ToolTipText, I18n.TOOLTIP);
+			}
+		}
+
+		/// <summary>
+		/// Menu items are looked up under MENU as in LocalizeMenuItem, other items under TOOLBAR.
+		/// </summary>
+		public static void LocalizeToolStrip(ToolStrip toolStrip, string category) {
+			LocalizeToolStripItems(toolStrip.Items);
+		}
+
+		static void LocalizeToolStripItems(ToolStripItemCollection items) {
+			foreach (ToolStripItem item in items) {
+				item.ToolTipText = I18n.Msg(item.ToolTipText, I18n.TOOLTIP);
+				item.Text = I18n.Msg(item.Text, item is ToolStripMenuItem ? I18n.MENU : I18n.TOOLBAR);
+				if (item is ToolStripDropDownItem) LocalizeToolStripItems((item as ToolStripDropDownItem).DropDownItems);
+			}
+		}
+
+		public static void LocalizeTreeView(TreeView treeView, string category) {
+			LocalizeTreeNodes(treeView.Nodes, category);
+		}
+
+		static void LocalizeTreeNodes(TreeNodeCollection nodes, string category) {
+			foreach (TreeNode node in nodes) {
+				node.Text = I18n.Msg(node.Text, category);
+				LocalizeTreeNodes(node.Nodes, category);
+			}
 		}
 
 		/// <summary>

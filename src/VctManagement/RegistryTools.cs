@@ -13,7 +13,7 @@ namespace VctManagement
 		public static void PruneRegistry(RegistryKey hive,string path,string key) 
 		{
 			RegistryKey TEMP = hive.OpenSubKey(path,true);
-				if (TEMP!=null && new List<string>(TEMP.GetSubKeyNames()).Contains(key) && Report.Instance.Confirm("delete registry key "+hive.Name+"\\"+path+"\\"+key)) {
+				if (TEMP!=null && new List<string>(TEMP.GetSubKeyNames()).Exists(name => name.Equals(key, StringComparison.InvariantCultureIgnoreCase)) && Report.Instance.Confirm("delete registry key "+hive.Name+"\\"+path+"\\"+key)) {
 					try {
 						TEMP.DeleteSubKeyTree(key);
 					} catch {}
