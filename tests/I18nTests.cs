@@ -99,8 +99,9 @@ namespace Tests
 			I18n.SetGuiLanguage("de_DE");
 			Assert.Equal("?!Close\tnow", I18n.Msg("Close\tnow", I18n.MENU));
 			Assert.Equal("?!Close\tnow", I18n.Msg("Close\tnow", I18n.MENU));
-			Assert.Equal(new[] { "Close\\tnow\tMenu" }, Array.FindAll(FileLines(), line => line.StartsWith("Close")));
-			Assert.Equal(HEADER, FileLines()[0]);
+			string[] lines = FileLines();
+			Assert.Equal(new[] { "Close\\tnow\tMenu" }, Array.FindAll(lines, line => line.StartsWith("Close")));
+			Assert.Equal(HEADER, lines[0]);
 		}
 
 		[Fact]
