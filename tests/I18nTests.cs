@@ -185,9 +185,9 @@ namespace Tests
 		[Fact]
 		public void LocalizeMenuTranslatesItems() {
 			I18n.SetGuiLanguage("de_DE");
-			MainMenu menu = new MainMenu(new[] { new MenuItem("File"), new MenuItem("Open") });
+			MainMenu menu = new MainMenu(new[] { new MenuItem("File", new[] { new MenuItem("Open") }) });
 			I18n.LocalizeMenu(menu);
-			Assert.Equal(new[] { "Datei", "Öffnen" }, new[] { menu.MenuItems[0].Text, menu.MenuItems[1].Text });
+			Assert.Equal(new[] { "Datei", "Öffnen" }, new[] { menu.MenuItems[0].Text, menu.MenuItems[0].MenuItems[0].Text });
 		}
 	}
 }

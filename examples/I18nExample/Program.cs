@@ -22,7 +22,7 @@ namespace I18nExample
 			Form form = new Form();
 			form.Text = "I18n Example";
 			form.ClientSize = new Size(320, 240);
-			form.Menu = new MainMenu(new MenuItem[] { new MenuItem("File") });
+			form.Menu = new MainMenu(new MenuItem[] { new MenuItem("File", new MenuItem[] { new MenuItem("Quit", (sender, e) => Application.Exit()) }) });
 			ToolStrip toolStrip = new ToolStrip();
 			ToolStripButton print = new ToolStripButton("Print");
 			print.ToolTipText = "Prints the page";

@@ -25,14 +25,16 @@ namespace I18N
 		public static List<string> Locales { get {
 			List<string> result = new List<string>();
 			result.Add("en");
+			StreamReader reader = null;
 			try {
-				StreamReader reader = new StreamReader(new FileStream("messages.txt", FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+				reader = new StreamReader(new FileStream("messages.txt", FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 				string[] header = reader.ReadLine().Split(SEPARATOR);
 				for (int i = 2; i < header.Length; i++) {
 					result.Add(header[i]);
 				}
 				reader.Close();
 			} catch {
+				if (reader != null) reader.Close();
 			}
 			return result;
 		} }
@@ -65,8 +67,9 @@ namespace I18N
 			string fileName = "messages.txt";
 			if (!File.Exists(fileName))
 				return;
+			StreamReader reader = null;
 			try {
-				StreamReader reader = new StreamReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+				reader = new StreamReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 				string header = reader.ReadLine();
 				string[] header_locales = header.Split(SEPARATOR);
 				int j = findLocale(header_locales, locale);
@@ -100,6 +103,7 @@ namespace I18N
 				reader.Close();
 			}
 			catch (Exception e) {
+				if (reader != null) reader.Close();
 				MessageBox.Show("Couldn't read locale "+locale+": "+e.Message+"\n"+e.StackTrace);
 			}
 		}
@@ -363,6 +367,7 @@ namespace I18N
 
 		public static void LocalizeMenuItem(MenuItem item) {
 			item.Text = I18n.Msg(item.Text, I18n.MENU);
+			LocalizeMenu(item);
 		}
 
 	}

@@ -8,7 +8,7 @@ namespace VctManagement
 	{
 		/// <summary>
 		/// Deletes hive\path\key only when the path opens, the key is a direct subkey and the
-		/// report confirms; deletion errors are swallowed without a log line.
+		/// report confirms; a deletion error goes into the report.
 		/// </summary>
 		public static void PruneRegistry(RegistryKey hive,string path,string key) 
 		{
@@ -16,8 +16,11 @@ namespace VctManagement
 				if (TEMP!=null && new List<string>(TEMP.GetSubKeyNames()).Exists(name => name.Equals(key, StringComparison.InvariantCultureIgnoreCase)) && Report.Instance.Confirm("delete registry key "+hive.Name+"\\"+path+"\\"+key)) {
 					try {
 						TEMP.DeleteSubKeyTree(key);
-					} catch {}
+					} catch (Exception e) {
+						Report.Instance.Info("exception deleting registry subtree "+TEMP.Name+"\\"+key+": "+e.Message);
+					}
 		 	}
+			if (TEMP!=null) TEMP.Close();
 		}
 
 		/// <summary>
@@ -54,10 +57,13 @@ namespace VctManagement
 					string guid = guids[i];
 					// Entries without an InprocServer32 subkey are skipped, since they carry no
 					// Assembly value to match.
-					RegistryKey key = CLSID.OpenSubKey(guid).OpenSubKey("InprocServer32");
+					RegistryKey entry = CLSID.OpenSubKey(guid);
+					RegistryKey key = entry.OpenSubKey("InprocServer32");
+					entry.Close();
 					if (key == null)
 						continue;
 					Object asm = key.GetValue("Assembly",null);
+					key.Close();
 					// Matching is by suffix, case-insensitive, so token must be the tail of the
 					// assembly string.
 					if (asm != null && asm.ToString().EndsWith(token,StringComparison.InvariantCultureIgnoreCase) && Report.Instance.Confirm("delete registry class "+guid+" ("+asm+") in "+hive.Name)) {
@@ -98,6 +104,7 @@ namespace VctManagement
 			catch (Exception e) {
 				Report.Instance.Info("exception deleting registry subtree "+addins.Name+"\\... "+e.Message);
 			}
+			addins.Close();
 		}
 	}
 }
