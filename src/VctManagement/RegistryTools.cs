@@ -12,15 +12,15 @@ namespace VctManagement
 		/// </summary>
 		public static void PruneRegistry(RegistryKey hive,string path,string key) 
 		{
-			RegistryKey TEMP = hive.OpenSubKey(path,true);
-				if (TEMP!=null && new List<string>(TEMP.GetSubKeyNames()).Exists(name => name.Equals(key, StringComparison.InvariantCultureIgnoreCase)) && Report.Instance.Confirm("delete registry key "+hive.Name+"\\"+path+"\\"+key)) {
+			RegistryKey parent = hive.OpenSubKey(path,true);
+				if (parent!=null && new List<string>(parent.GetSubKeyNames()).Exists(name => name.Equals(key, StringComparison.InvariantCultureIgnoreCase)) && Report.Instance.Confirm("delete registry key "+hive.Name+"\\"+path+"\\"+key)) {
 					try {
-						TEMP.DeleteSubKeyTree(key);
+						parent.DeleteSubKeyTree(key);
 					} catch (Exception e) {
-						Report.Instance.Info("exception deleting registry subtree "+TEMP.Name+"\\"+key+": "+e.Message);
+						Report.Instance.Info("exception deleting registry subtree "+parent.Name+"\\"+key+": "+e.Message);
 					}
 		 	}
-			if (TEMP!=null) TEMP.Close();
+			if (parent!=null) parent.Close();
 		}
 
 		/// <summary>
