@@ -120,7 +120,7 @@ namespace VctManagement
 			bool err = msg.StartsWith("exception",StringComparison.InvariantCultureIgnoreCase);
 			String category = err ? "Error" : "Information";
 			if (Interactive) {
-				MessageBoxIcon icon = (MessageBoxIcon) (err ? MessageBoxIcon.Error : MessageBoxIcon.Information);
+				MessageBoxIcon icon = err ? MessageBoxIcon.Error : MessageBoxIcon.Information;
 				MessageBox.Show(msg,category,MessageBoxButtons.OK,icon);
 			}
 			Log(category, msg);
